@@ -45,11 +45,13 @@ namespace BetterProgression
                         itemData.m_gridPos.y < 0 || itemData.m_gridPos.y >= inventory.m_height ||
                         itemData.m_stack < 1)
                     {
-                        // Empty stacks are removed here, yet they are still queued below, so
-                        // MoveItem may add them back.
+                        // Empty stacks leave the inventory and are not queued; the index steps
+                        // back so the item after it is checked too.
                         if (itemData.m_stack < 1)
                         {
                             inventory.RemoveItem(itemData);
+                            i--;
+                            continue;
                         }
                         itemsToMove.Add(itemData);
                     }
