@@ -25,16 +25,14 @@ namespace BetterProgression
                 {
                     foreach (ItemDrop.ItemData itemData in __instance.m_inventory)
                     {
-                        // The first branch takes every item that matches, so the else branch below
-                        // never runs.
                         if (BetterProgressionPlugin.blackforestList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.On)
                         {
                             itemData.m_shared.m_teleportable = true;
                             BetterProgressionPlugin.BetterProgressionLogger.LogInfo($"Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
                         }
-                        else if (BetterProgressionPlugin.blackforestList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.On)
+                        else if (BetterProgressionPlugin.blackforestList.Contains(itemData.m_shared.m_name) && itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.Off)
                         {
-                            itemData.m_shared.m_teleportable = true;
+                            itemData.m_shared.m_teleportable = false;
                             BetterProgressionPlugin.BetterProgressionLogger.LogInfo("Feature disabled. You can no longer teleport: " + itemData.m_shared.m_name);
                         }
                     }

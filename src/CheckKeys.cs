@@ -44,7 +44,8 @@ namespace BetterProgression
             {
                 public static void Prefix(Player __instance)
                 {
-                    if (__instance == null) return;
+                    // The local player is not known yet at its own Awake; once it is, others are skipped.
+                    if (__instance == null || (Player.m_localPlayer != null && __instance != Player.m_localPlayer)) return;
                     UniqueKeys = __instance.GetUniqueKeys();
                     UpdateCheckKeys();
                 }
@@ -54,8 +55,8 @@ namespace BetterProgression
             {
                 public static void Prefix(Player __instance)
                 {
-                    if (__instance == null) return;
-                    // Refreshes the keys every frame for any player, not only the local one.
+                    // Refreshes the keys every frame, from the local player only.
+                    if (__instance == null || __instance != Player.m_localPlayer) return;
                     UniqueKeys = __instance.GetUniqueKeys();
                     UpdateCheckKeys();
                 }

@@ -182,14 +182,14 @@ namespace BetterProgression.Tests
         {
             Player local = SpawnPlayer("defeated_eikthyr");
             Player other = Spawn<Player>();
-            other.AddUniqueKey("defeated_eikthyr");
             Frames(2);
             Assert.Equal(new[] { 5, 4 }, new[] { local.GetInventory().m_height, other.GetInventory().m_height });
-            Assert.Equal(300f, other.m_maxCarryWeight);
+            Assert.Equal(new[] { 300f, 1 }, new[] { other.m_maxCarryWeight, countForsakenAddInventoryRowList });
 
             curAdditionalInventoryHeight.Value = 9;
             Player next = Spawn<Player>();
-            Assert.Equal(new[] { 9, 9 }, new[] { next.GetInventory().m_height, next.m_tombstone.GetComponent<Container>().m_height });
+            Frames(1);
+            Assert.Equal(new[] { 9, 9, 5 }, new[] { next.GetInventory().m_height, next.m_tombstone.GetComponent<Container>().m_height, local.GetInventory().m_height });
         }
 
         [Fact]
