@@ -30,7 +30,7 @@ namespace BetterProgression
         public static void GridFix()
         {
             Inventory inventory = Player.m_localPlayer.GetInventory();
-            List<Vector2i> occupiedHashSet = new List<Vector2i>();
+            List<Vector2i> occupiedPositions = new List<Vector2i>();
             List<ItemDrop.ItemData> itemsToMove = new List<ItemDrop.ItemData>();
 
             if (inventory?.m_inventory != null)
@@ -39,7 +39,7 @@ namespace BetterProgression
                 {
                     ItemDrop.ItemData itemData = inventory.m_inventory[i];
                     // A linear search per item, so the scan is quadratic in item count.
-                    bool occupied = occupiedHashSet.Exists(pos => pos == itemData.m_gridPos);
+                    bool occupied = occupiedPositions.Exists(pos => pos == itemData.m_gridPos);
                     if (occupied ||
                         itemData.m_gridPos.x < 0 || itemData.m_gridPos.x >= inventory.m_width ||
                         itemData.m_gridPos.y < 0 || itemData.m_gridPos.y >= inventory.m_height ||
@@ -57,7 +57,7 @@ namespace BetterProgression
                     }
                     // Every position is recorded, even a bad one, so a later item on the same cell
                     // also counts as a duplicate.
-                    occupiedHashSet.Add(itemData.m_gridPos);
+                    occupiedPositions.Add(itemData.m_gridPos);
                 }
             }
 
