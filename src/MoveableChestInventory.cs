@@ -50,7 +50,7 @@ internal class MoveableChestInventory
                     EventSystem.current.RaycastAll(mouseWithPos, guiRaycastResults);
                     // Only the container's background is a drag handle. If the raycast hits
                     // several such objects, the same move is added once for each.
-                    foreach (RaycastResult rrr in guiRaycastResults.Where(rcr => rcr.gameObject.layer == LayerMask.NameToLayer("UI") && rcr.gameObject.name == "Bkg" && rcr.gameObject.transform.parent.name == "Container"))
+                    foreach (RaycastResult raycastResult in guiRaycastResults.Where(result => result.gameObject.layer == LayerMask.NameToLayer("UI") && result.gameObject.name == "Bkg" && result.gameObject.transform.parent.name == "Container"))
                     {
                         // Divides by screen size because anchors are fractions of the screen, e.g.
                         // 96 px on a 1920-wide screen gives 0.05.
