@@ -22,7 +22,7 @@ namespace BetterProgression
 
         public static ConfigEntry<Toggle> toggleTeleportFeature;
         public static ConfigEntry<int> addCarryWeightValue;
-        public static ConfigEntry<int> curAdditionalInventoryHeight;
+        public static ConfigEntry<int> savedInventoryHeight;
         public static ConfigEntry<float> chestInventoryX;
         public static ConfigEntry<float> chestInventoryY;
         public static ConfigEntry<KeyboardShortcut> chestDragKeys;
@@ -43,7 +43,7 @@ namespace BetterProgression
             BetterProgressionLogger = Logger;
             toggleTeleportFeature = Config.Bind("Portal", "TeleportFeature", Toggle.On);
             addCarryWeightValue = Config.Bind("Inventory", "CarryWeightPerBoss", 50);
-            curAdditionalInventoryHeight = Config.Bind("Inventory", "InventoryHeight", 4);
+            savedInventoryHeight = Config.Bind("Inventory", "InventoryHeight", 4);
             ConfigEntry<string> carryWeightKeys = Config.Bind("Inventory", "CarryWeightKeys", DefaultBossKeys);
             ConfigEntry<string> inventoryRowKeys = Config.Bind("Inventory", "InventoryRowKeys", DefaultBossKeys);
             chestInventoryX = Config.Bind("Chest", "ChestInventoryX", -1f);

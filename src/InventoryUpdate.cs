@@ -103,7 +103,7 @@ namespace BetterProgression
                 {
                     // The saved height acts as a floor here, so a value stored earlier is kept
                     // even when fewer bosses are counted now.
-                    if (curInventoryHeight > BetterProgressionPlugin.curAdditionalInventoryHeight.Value)
+                    if (curInventoryHeight > BetterProgressionPlugin.savedInventoryHeight.Value)
                     {
                         AccessTools.FieldRefAccess<Inventory, int>(___m_inventory, nameof(Inventory.m_height)) = curInventoryHeight;
                         // The tombstone container uses the same height so everything carried fits
@@ -112,8 +112,8 @@ namespace BetterProgression
                     }
                     else
                     {
-                        AccessTools.FieldRefAccess<Inventory, int>(___m_inventory, nameof(Inventory.m_height)) = BetterProgressionPlugin.curAdditionalInventoryHeight.Value;
-                        __instance.m_tombstone.GetComponent<Container>().m_height = BetterProgressionPlugin.curAdditionalInventoryHeight.Value;
+                        AccessTools.FieldRefAccess<Inventory, int>(___m_inventory, nameof(Inventory.m_height)) = BetterProgressionPlugin.savedInventoryHeight.Value;
+                        __instance.m_tombstone.GetComponent<Container>().m_height = BetterProgressionPlugin.savedInventoryHeight.Value;
                     }
                 }
 
@@ -148,10 +148,10 @@ namespace BetterProgression
                         // drops them.
                         GridFix();
 
-                        if (curInventoryHeight != BetterProgressionPlugin.curAdditionalInventoryHeight.Value)
+                        if (curInventoryHeight != BetterProgressionPlugin.savedInventoryHeight.Value)
                         {
                             // Stores the height in the config so the next Awake starts from it.
-                            BetterProgressionPlugin.curAdditionalInventoryHeight.Value = curInventoryHeight;
+                            BetterProgressionPlugin.savedInventoryHeight.Value = curInventoryHeight;
                         }
                     }
                 }

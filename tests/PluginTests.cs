@@ -46,7 +46,7 @@ namespace BetterProgression.Tests
         // The local player, its rows settled, then given the keys.
         private Player SpawnPlayer(params string[] keys)
         {
-            curAdditionalInventoryHeight.Value = 4;
+            savedInventoryHeight.Value = 4;
             Player player = Player.m_localPlayer = Spawn<Player>();
             Frames(2);
             keys.ToList().ForEach(player.AddUniqueKey);
@@ -172,7 +172,7 @@ namespace BetterProgression.Tests
             gui.GetComponent<Animator>().SetBool("visible", true);
             Player player = SpawnPlayer("defeated_eikthyr", "defeated_gdking");
             Frames(2);
-            Assert.Equal(new[] { 6, 6, 6 }, new[] { player.GetInventory().m_height, player.m_tombstone.GetComponent<Container>().m_height, curAdditionalInventoryHeight.Value });
+            Assert.Equal(new[] { 6, 6, 6 }, new[] { player.GetInventory().m_height, player.m_tombstone.GetComponent<Container>().m_height, savedInventoryHeight.Value });
             Assert.Equal(400f, player.m_maxCarryWeight);
             Assert.Equal(-0.5f, gui.m_player.Find("Bkg").GetComponent<RectTransform>().anchorMin.y);
         }
@@ -186,7 +186,7 @@ namespace BetterProgression.Tests
             Assert.Equal(new[] { 5, 4 }, new[] { local.GetInventory().m_height, other.GetInventory().m_height });
             Assert.Equal(new[] { 300f, 1 }, new[] { other.m_maxCarryWeight, countForsakenAddInventoryRowList });
 
-            curAdditionalInventoryHeight.Value = 9;
+            savedInventoryHeight.Value = 9;
             Player next = Spawn<Player>();
             Frames(1);
             Assert.Equal(new[] { 9, 9, 5 }, new[] { next.GetInventory().m_height, next.m_tombstone.GetComponent<Container>().m_height, local.GetInventory().m_height });
