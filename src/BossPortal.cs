@@ -28,7 +28,7 @@ namespace BetterProgression
                         if (BetterProgressionPlugin.blackforestList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.On)
                         {
                             itemData.m_shared.m_teleportable = true;
-                            BetterProgressionPlugin.BetterProgressionLogger.LogInfo($"Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
+                            BetterProgressionPlugin.BetterProgressionLogger.LogInfo("Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
                         }
                         else if (BetterProgressionPlugin.blackforestList.Contains(itemData.m_shared.m_name) && itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.Off)
                         {
@@ -45,7 +45,7 @@ namespace BetterProgression
                             if (BetterProgressionPlugin.swampList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable)
                             {
                                 itemData.m_shared.m_teleportable = true;
-                                BetterProgressionPlugin.BetterProgressionLogger.LogInfo($"Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
+                                BetterProgressionPlugin.BetterProgressionLogger.LogInfo("Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
                             }
                             else if (BetterProgressionPlugin.swampList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.On)
                             {
@@ -61,7 +61,7 @@ namespace BetterProgression
                             if (BetterProgressionPlugin.mountainsList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable)
                             {
                                 itemData.m_shared.m_teleportable = true;
-                                BetterProgressionPlugin.BetterProgressionLogger.LogInfo($"Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
+                                BetterProgressionPlugin.BetterProgressionLogger.LogInfo("Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
                             }
                             else if (BetterProgressionPlugin.mountainsList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.On)
                             {
@@ -77,7 +77,7 @@ namespace BetterProgression
                             if (BetterProgressionPlugin.plainsList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable)
                             {
                                 itemData.m_shared.m_teleportable = true;
-                                BetterProgressionPlugin.BetterProgressionLogger.LogInfo($"Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
+                                BetterProgressionPlugin.BetterProgressionLogger.LogInfo("Global key found. " + itemData.m_shared.m_name + " can now be teleported.");
                             }
                             else if (BetterProgressionPlugin.plainsList.Contains(itemData.m_shared.m_name) && !itemData.m_shared.m_teleportable && BetterProgressionPlugin.toggleTeleportFeature.Value == BetterProgressionPlugin.Toggle.On)
                             {

@@ -8,7 +8,7 @@ namespace BetterProgression
     /// </summary>
     public class DragControl : MonoBehaviour, IDragHandler, IEndDragHandler
     {
-        [SerializeField] private RectTransform dragRectTransform = new RectTransform();
+        [SerializeField] private RectTransform dragRectTransform;
         private void Start()
         {
             dragRectTransform = GetComponent<RectTransform>();
